@@ -55,7 +55,7 @@ namespace FairHazards.Tests
 
         public void Dispose()
         {
-            foreach (var undo in restore) undo();
+            for (var i = restore.Count - 1; i >= 0; i--) restore[i]();
         }
     }
 }
