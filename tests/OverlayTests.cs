@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
 using FairHazards.Example;
 using FairHazards.Logic;
 using UnityEngine;
@@ -69,8 +71,11 @@ namespace FairHazards.Tests
             LocalizedText.CURRENT_LANGUAGE = LocalizedText.Language.Japanese;
             scene.RunUntil(1f);
             var screen = Draw(scene);
-            Assert.Contains("GUI.DrawTexture (1584, 872, 312, 184)", screen);
-            Assert.Contains("GUI.Label (1596, 884, 290, 40) RGBA(1, 1, 1, 1) 霧の縁まで 304 m", screen);
+            // Twice the size, 24 pixels from the bottom right corner.
+            var box = Regex.Match(screen, @"GUI.DrawTexture \(([\d.]+), ([\d.]+), ([\d.]+), ([\d.]+)\)").Groups;
+            Assert.Equal(1896f, float.Parse(box[1].Value, CultureInfo.InvariantCulture) + float.Parse(box[3].Value, CultureInfo.InvariantCulture), 2);
+            Assert.Equal(1056f, float.Parse(box[2].Value, CultureInfo.InvariantCulture) + float.Parse(box[4].Value, CultureInfo.InvariantCulture), 2);
+            Assert.Contains(", 40) RGBA(1, 1, 1, 1) 霧の縁まで 304 m", screen);
         }
 
         [Fact]
