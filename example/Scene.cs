@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using FairHazards;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
@@ -12,10 +11,10 @@ namespace FairHazards.Example
     public sealed class Scene
     {
         public const int FramesPerSecond = 50;
-        public const float MovedOnSeconds = 30f;
-        public const float ReturningSeconds = 60f;
         public const float EndSeconds = 90f;
-        public const float ReturningDistance = 200f;
+        private const float MovedOnSeconds = 30f;
+        private const float ReturningSeconds = 60f;
+        private const float ReturningDistance = 200f;
 
         public readonly Plugin Plugin;
         public readonly OrbFogHandler Fog;
@@ -84,7 +83,7 @@ namespace FairHazards.Example
         }
 
         // A climber on the fog's x axis, this far from its centre.
-        public static Character Climber(float distance)
+        private static Character Climber(float distance)
         {
             var climber = new Character();
             climber.transform.position = new Vector3(distance, 0f, 0f);

@@ -36,9 +36,7 @@ namespace UnityEngine
 
     public class Font
     {
-        public string[] names;
-        public int size;
-        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) { return new Font { names = fontnames, size = size }; }
+        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) { return new Font(); }
     }
 
     public class GUIStyleState

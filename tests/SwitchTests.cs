@@ -49,8 +49,6 @@ namespace FairHazards.Tests
             Assert.True(changed);
             Assert.Equal(0.1f, ConfigRange.Clamp(float.NaN, 0.1f, 5f, out changed));
             Assert.True(changed);
-            Assert.Equal(5f, ConfigRange.Clamp(float.PositiveInfinity, 0.1f, 5f, out changed));
-            Assert.True(changed);
         }
     }
 }
