@@ -2,6 +2,8 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using FairHazards.Example;
 using FairHazards.Logic;
+using Photon.Pun;
+using Photon.Realtime;
 using UnityEngine;
 using Xunit;
 
@@ -47,6 +49,12 @@ namespace FairHazards.Tests
             Assert.Contains("RGBA(1, 0.3, 0.25, 1) In the fog, safety in 118 m", screen);
             Assert.Contains(White + "Fog: holding for the last climber", screen);
             Assert.Contains(Orange + "Campfire: burned out", screen);
+
+            // A client without the host's values sees the game's own fog and when it reaches them.
+            scene = NewScene();
+            PhotonNetwork.MasterClient = new Player(2);
+            scene.RunUntil(40f);
+            Assert.Matches("Fog: reaches you in \\d\\d:\\d\\d", Draw(scene));
         }
 
         [Fact]
