@@ -22,7 +22,7 @@ namespace FairHazards.Example
         public readonly Campfire Fire;
         public readonly List<Character> Climbers = new List<Character>();
         public Character Returning;
-        public int Frame;
+        public int Frame { get; private set; }
 
         public float Seconds { get { return Frame / (float)FramesPerSecond; } }
 

@@ -80,13 +80,13 @@ namespace BepInEx.Configuration
     // A plain "[Section]" / "Key = value" file, "#" starting a comment line.
     public class ConfigFile
     {
-        private readonly string ConfigFilePath;
+        private readonly string filePath;
         private readonly Dictionary<string, string> fileValues = new Dictionary<string, string>();
         private readonly List<ConfigEntryBase> entries = new List<ConfigEntryBase>();
 
         public ConfigFile(string path)
         {
-            ConfigFilePath = path;
+            filePath = path;
             if (!File.Exists(path)) return;
             var section = "";
             foreach (var raw in File.ReadAllLines(path))
@@ -139,8 +139,8 @@ namespace BepInEx.Configuration
                     if (entry.Definition.Section == section)
                         text.Append("# ").Append(entry.Description).Append('\n').Append(entry.Definition.Key).Append(" = ").Append(entry.Text).Append("\n\n");
             }
-            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
-            File.WriteAllText(ConfigFilePath, text.ToString());
+            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+            File.WriteAllText(filePath, text.ToString());
         }
     }
 }
