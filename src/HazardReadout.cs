@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using HarmonyLib;
-using Photon.Pun;
 using UnityEngine;
 using Zorro.Core;
 using FairHazards.Logic;
