@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace FairHazards.Logic
 {
-    // Fog arithmetic, kept outside Unity. FogArea.size is in game units; one unit is 1.6 meters.
+    // Fog arithmetic, kept outside Unity. The fog's size is in game units; one unit is 1.6 meters.
     public static class FogMath
     {
         // At or below this size the fog has arrived.
@@ -19,19 +19,18 @@ namespace FairHazards.Logic
         // The farthest valid living distance plus the margin; null when there is none.
         public static float? Floor(IReadOnlyList<float> livingDistances, float marginUnits)
         {
-            // Despite its name, this holds the largest distance; the floor follows the farthest
-            // living player.
-            var min = float.NegativeInfinity;
+            // The floor follows the farthest living player.
+            var max = float.NegativeInfinity;
             for (var i = 0; i < livingDistances.Count; i++)
             {
                 var d = livingDistances[i];
                 if (float.IsNaN(d) || float.IsInfinity(d)) continue;
-                if (d > min) min = d;
+                if (d > max) max = d;
             }
 
             // An empty list, or one holding only NaN and infinities, has no floor.
-            if (float.IsNegativeInfinity(min)) return null;
-            return min + marginUnits;
+            if (float.IsNegativeInfinity(max)) return null;
+            return max + marginUnits;
         }
 
         // Scales the step from before to after by the multiplier.
