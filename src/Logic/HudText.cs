@@ -25,9 +25,9 @@ namespace FairHazards.Logic
 
         public static HudText Pick(bool japanese) { return japanese ? Japanese : English; }
 
-        public string FogEdge(float meters) { return japanese ? "霧の縁まで " + M(meters) + " m" : "Fog edge " + M(meters) + " m"; }
-        public string FogInside(float metersToSafety) { return japanese ? "霧の中・安全まで " + M(metersToSafety) + " m" : "In the fog, safety in " + M(metersToSafety) + " m"; }
-        public string FogMovingStopsIn(float meters) { return japanese ? "霧: 動いている・あと " + M(meters) + " m で止まる" : "Fog: moving, stops in " + M(meters) + " m"; }
+        public string FogEdge(float meters) { return japanese ? "霧の縁まで " + WholeMeters(meters) + " m" : "Fog edge " + WholeMeters(meters) + " m"; }
+        public string FogInside(float metersToSafety) { return japanese ? "霧の中・安全まで " + WholeMeters(metersToSafety) + " m" : "In the fog, safety in " + WholeMeters(metersToSafety) + " m"; }
+        public string FogMovingStopsIn(float meters) { return japanese ? "霧: 動いている・あと " + WholeMeters(meters) + " m で止まる" : "Fog: moving, stops in " + WholeMeters(meters) + " m"; }
         public string FogHolding { get { return japanese ? "霧: 止まっている（いちばん後ろの人を待っている）" : "Fog: holding for the last climber"; } }
         public string FogStartsIn(string clock, bool resting) { return japanese ? "霧: 動き出すまで " + clock + (resting ? "（休憩中）" : string.Empty) : "Fog: starts in " + clock + (resting ? " (resting)" : string.Empty); }
         public string FogStartsWhenAllMoveOn { get { return japanese ? "霧: 全員が先へ進むと動き出す" : "Fog: starts when everyone moves on"; } }
@@ -37,7 +37,7 @@ namespace FairHazards.Logic
             var name = RisingName(kind);
             // A negative gap means the player is already inside it.
             if (gapMeters < 0f) return japanese ? name + "の中" : "In the " + name.ToLowerInvariant();
-            var headline = japanese ? name + "まで " + M(gapMeters) + " m" : name + " " + M(gapMeters) + " m below";
+            var headline = japanese ? name + "まで " + WholeMeters(gapMeters) + " m" : name + " " + WholeMeters(gapMeters) + " m below";
             // With no status, only the distance line is shown.
             return status == null ? headline : headline + (japanese ? "・" : ", ") + status;
         }
@@ -58,6 +58,6 @@ namespace FairHazards.Logic
         }
 
         // Rounded half away from zero, so 2.5 reads as 3.
-        private static string M(float meters) { return ((int)Math.Round(Math.Max(0f, meters), MidpointRounding.AwayFromZero)).ToString(CultureInfo.InvariantCulture); }
+        private static string WholeMeters(float meters) { return ((int)Math.Round(Math.Max(0f, meters), MidpointRounding.AwayFromZero)).ToString(CultureInfo.InvariantCulture); }
     }
 }
