@@ -101,10 +101,10 @@ namespace FairHazards {
 
       if (fog.isMoving) {
         if (hostRuns) {
-          string holding = FogNoOvertake.IsHolding(fog.currentSize)
+          string status = FogNoOvertake.IsHolding(fog.currentSize)
             ? text.FogHolding
             : text.FogMovingStopsIn(FairHazards.Logic.FogMath.UnitsToMeters(fog.currentSize - FogNoOvertake.StopSize()));
-          lines.Add(new HudLine(holding, HudLevel.Normal));
+          lines.Add(new HudLine(status, HudLevel.Normal));
         } else if (reach != null) {
           lines.Add(new HudLine(text.FogReachesIn(HudMath.Clock(reach.Value)),
             HudMath.Level(null, reach, warnMeters, warnSeconds)));
