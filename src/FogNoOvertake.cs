@@ -19,13 +19,13 @@ namespace FairHazards {
     private const float HoldTolerance = 0.05f;
 
     // The size the fog stops at: the most recent floor, or 30.
-    internal static float StopSize() { return LastFloor.HasValue && LastFloor.Value > 30f ? LastFloor.Value : 30f; }
+    internal static float StopSize() { return LastFloor.HasValue && LastFloor.Value > FogMath.ArriveSize ? LastFloor.Value : FogMath.ArriveSize; }
 
     /// <summary>
     /// A floor at or below 30 never counts, matching StopSize.
     /// </summary>
     internal static bool IsHolding(float size) {
-      return LastFloor.HasValue && LastFloor.Value > 30f && size <= LastFloor.Value + HoldTolerance;
+      return LastFloor.HasValue && LastFloor.Value > FogMath.ArriveSize && size <= LastFloor.Value + HoldTolerance;
     }
 
     [HarmonyPrefix]
