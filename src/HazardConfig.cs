@@ -10,7 +10,7 @@ namespace FairHazards {
   /// </summary>
   internal static class HazardConfig {
     // Indexed by segment number; entries exist for Tropics, Alpine, Caldera and Peak.
-    private static readonly ConfigEntry<float>[] FogTimeStart = new ConfigEntry<float>[6];
+    private static readonly ConfigEntry<float>[] FogTimeStart = new ConfigEntry<float>[HostInfo.FogIdCount];
 
     internal static ConfigEntry<bool> Enabled;
     private static ConfigEntry<float> fogStopMargin;
@@ -26,9 +26,9 @@ namespace FairHazards {
     internal static ConfigEntry<bool> ClearForReturningPlayers;
 
     // One entry per rising hazard kind, in the game's order.
-    private static readonly ConfigEntry<float>[] RisingWaitEntries = new ConfigEntry<float>[3];
-    private static readonly ConfigEntry<float>[] RisingSpeedEntries = new ConfigEntry<float>[3];
-    private static readonly ConfigEntry<float>[] RisingSyncEntries = new ConfigEntry<float>[3];
+    private static readonly ConfigEntry<float>[] RisingWaitEntries = new ConfigEntry<float>[HostInfo.RisingKindCount];
+    private static readonly ConfigEntry<float>[] RisingSpeedEntries = new ConfigEntry<float>[HostInfo.RisingKindCount];
+    private static readonly ConfigEntry<float>[] RisingSyncEntries = new ConfigEntry<float>[HostInfo.RisingKindCount];
 
     // An out-of-range value is replaced by a clamped one every reading, so a mistake would repeat
     // on every reading. Log each one once per session instead.
@@ -103,12 +103,12 @@ namespace FairHazards {
     /// A snapshot of the clamped values. Fog ids without an entry carry -1, and reading them may
     /// log the once-only warnings.
     /// </summary>
-    internal static FairHazards.Logic.HostInfo LocalHostInfo(int actor) {
-      float[] wait = new float[6];
+    internal static HostInfo LocalHostInfo(int actor) {
+      float[] wait = new float[HostInfo.FogIdCount];
       for (int i = 0; i < wait.Length; i++) wait[i] = FogWait(i);
-      float[] risingWait = new float[3], risingSpeed = new float[3];
+      float[] risingWait = new float[HostInfo.RisingKindCount], risingSpeed = new float[HostInfo.RisingKindCount];
       for (int i = 0; i < risingWait.Length; i++) { risingWait[i] = RisingWait(i); risingSpeed[i] = RisingSpeed(i); }
-      return new FairHazards.Logic.HostInfo(actor, FogSpeed(), FogStopMarginMeters(),
+      return new HostInfo(actor, FogSpeed(), FogStopMarginMeters(),
         wait, risingWait, risingSpeed);
     }
 

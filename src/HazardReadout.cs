@@ -103,7 +103,7 @@ namespace FairHazards {
         if (hostRuns) {
           string status = FogNoOvertake.IsHolding(fog.currentSize)
             ? text.FogHolding
-            : text.FogMovingStopsIn(FairHazards.Logic.FogMath.UnitsToMeters(fog.currentSize - FogNoOvertake.StopSize()));
+            : text.FogMovingStopsIn(FogMath.UnitsToMeters(fog.currentSize - FogNoOvertake.StopSize()));
           lines.Add(new HudLine(status, HudLevel.Normal));
         } else if (reach != null) {
           lines.Add(new HudLine(text.FogReachesIn(HudMath.Clock(reach.Value)),
