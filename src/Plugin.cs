@@ -44,10 +44,10 @@ namespace FairHazards
             catch (Exception e) { ReportOnce("host flag", e); }
 
             // After this part throws once, it is skipped for the rest of the session.
-            if (!FailedParts.Contains("fog clear for returning"))
+            if (!FailedParts.Contains(FogClearForReturning.Part))
             {
                 try { FogClearForReturning.Tick(); }
-                catch (Exception e) { ReportOnce("fog clear for returning", e); }
+                catch (Exception e) { ReportOnce(FogClearForReturning.Part, e); }
             }
 
             hud.Tick();
