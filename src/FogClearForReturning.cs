@@ -64,7 +64,7 @@ namespace FairHazards {
         // The entry is removed before trying, so the clear is tried only once, even when it
         // relocates nothing. A dead character loses its entry without a clear.
         DueAt.Remove(id);
-        if (!character.data.dead) { float before, after; TryClear(character, out before, out after); }
+        if (!character.data.dead) TryClear(character, out _, out _);
       }
 
       // This is set only after the whole loop, so everyone in the first scan is counted without

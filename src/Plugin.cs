@@ -68,7 +68,7 @@ namespace FairHazards
             // throws is still logged once.
             if (!Reported.Add(part)) return;
             if (!FailedParts.Contains(part)) FailedParts.Add(part);
-            Log.LogError(part + " threw; the game's own values were kept (logged once): " + (e == null ? null : e.ToString()));
+            Log.LogError(part + " threw; the game's own values were kept (logged once): " + e?.ToString());
         }
 
         private static void Apply(Harmony harmony, Type patch, string part)

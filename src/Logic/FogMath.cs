@@ -84,7 +84,7 @@ namespace FairHazards.Logic
             // Example: current 40, distance 50, margin 5, start 200 gives 55. With start 52 it
             // gives 52; with start 40 or less, null.
             var target = Math.Min(distance + marginUnits, startSize);
-            return target > current ? target : (float?)null;
+            return target > current ? target : null;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace FairHazards.Logic
             if (float.IsNaN(seconds) || seconds < 0f) seconds = 0f;
             // Rounded up, so 0.1 s shows 00:01 and 61.2 s shows 01:02. Infinity and anything past
             // 5999 s show 99:59.
-            var total = (int)Math.Min(MaxClockSeconds, Math.Ceiling((double)seconds));
+            var total = (int)Math.Min(MaxClockSeconds, Math.Ceiling(seconds));
             return (total / 60).ToString("00", CultureInfo.InvariantCulture) + ":" + (total % 60).ToString("00", CultureInfo.InvariantCulture);
         }
 
@@ -29,7 +29,7 @@ namespace FairHazards.Logic
         public static float? SecondsToReach(float gapUnits, float speedUnitsPerSecond)
         {
             // A zero gap gives 0 seconds; a negative gap or a speed of zero or less gives null.
-            return gapUnits < 0f || speedUnitsPerSecond <= 0f ? (float?)null : gapUnits / speedUnitsPerSecond;
+            return gapUnits < 0f || speedUnitsPerSecond <= 0f ? null : gapUnits / speedUnitsPerSecond;
         }
 
         // Danger inside the hazard; a warning when it is close in meters or in seconds.

@@ -20,7 +20,7 @@ namespace FairHazards.Logic
             // Example: start 0, top 300, travel time 600 s, multiplier 2 gives 1 m/s, so a 30 m
             // gap is 30 s.
             var metersPerSecond = (topY - startY) / travelTime * multiplier;
-            return metersPerSecond > 0f ? (playerY - surfaceY) / metersPerSecond : (float?)null;
+            return metersPerSecond > 0f ? (playerY - surfaceY) / metersPerSecond : null;
         }
     }
 }
